@@ -805,6 +805,8 @@ namespace Velvilia.PredatorAbilities
             // EnemyViewDistance.
             if (cam != null && cam.farClipPlane < thermalFarClip.Value)
                 cam.farClipPlane = thermalFarClip.Value;
+            // Graphics.DrawMesh draws for one frame only, so the glow is drawn every frame.
+            if (outlineOn.Value) DrawOutlines(cam);
 
             // Limited to 0.2–1: the voice can only be lowered, never raised.
             float f = Mathf.Clamp(enemyVoicePitch.Value, 0.2f, 1f);
