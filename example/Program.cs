@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -21,7 +20,6 @@ namespace PredatorAbilities.Example
         public static void Main()
         {
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
-            Console.OutputEncoding = Encoding.UTF8;
             Level level = new Level(Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config"));
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")

@@ -27,9 +27,7 @@ namespace Photon.Realtime
 {
     public enum ReceiverGroup
     {
-        Others = 0,
-        All = 1,
-        MasterClient = 2
+        Others = 0
     }
 
     public class RaiseEventOptions

@@ -346,7 +346,7 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        public float spatialBlend = 1f;
+        public float spatialBlend;
         public bool playOnAwake = true;
         public bool bypassListenerEffects;
         public bool loop;
