@@ -487,8 +487,10 @@ namespace UnityEngine
 
         internal static void Call(Component component, string method)
         {
+            // Only scripts get messages; a destroyed one gets none.
+            if (!(component is MonoBehaviour) || component == null) return;
             MethodInfo m = component.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (component is MonoBehaviour && component != null && m != null) m.Invoke(component, null);
+            if (m != null) m.Invoke(component, null);
         }
     }
 }
