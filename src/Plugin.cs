@@ -67,6 +67,7 @@ namespace Velvilia.PredatorAbilities
         readonly Dictionary<Renderer, Material[]> valuableOriginals = new Dictionary<Renderer, Material[]>();
 
         readonly Dictionary<Renderer, Material[]> originals = new Dictionary<Renderer, Material[]>();
+        readonly Dictionary<Renderer, UnityEngine.Rendering.ShadowCastingMode> shadowModes = new Dictionary<Renderer, UnityEngine.Rendering.ShadowCastingMode>();
 
         void Awake()
         {
@@ -610,6 +611,7 @@ namespace Velvilia.PredatorAbilities
                 originals.Remove(r);
                 outlineOwner.Remove(r);
                 outlineBake.Remove(r);
+                shadowModes.Remove(r);
             }
 
             List<AudioSource> deadAudio = new List<AudioSource>();
@@ -641,6 +643,7 @@ namespace Velvilia.PredatorAbilities
                     Material[] hot = new Material[mats.Length];
                     for (int i = 0; i < hot.Length; i++) hot[i] = hotMat;
                     r.sharedMaterials = hot;
+                    shadowModes[r] = r.shadowCastingMode;
                     r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
                 }
             }
@@ -653,6 +656,11 @@ namespace Velvilia.PredatorAbilities
                 if (kv.Key != null) kv.Key.sharedMaterials = kv.Value;
             }
             originals.Clear();
+            foreach (KeyValuePair<Renderer, UnityEngine.Rendering.ShadowCastingMode> kv in shadowModes)
+            {
+                if (kv.Key != null) kv.Key.shadowCastingMode = kv.Value;
+            }
+            shadowModes.Clear();
             outlineOwner.Clear();
             foreach (KeyValuePair<Renderer, Mesh> kv in outlineBake)
                 if (kv.Value != null) Destroy(kv.Value);

@@ -127,6 +127,7 @@ namespace PredatorAbilities.Tests
             level.Run(1f);
             level.Press(Key.X);
             Assert.Equal(1f, level.enemyVoice.pitch);
+            Assert.Equal(ShadowCastingMode.On, level.enemy.shadowCastingMode);
             Assert.Empty(level.camera.GetComponentsInChildren<Renderer>(false));
             Assert.Equal(new[] { "Stop thermalVis_loop", "Stop thermalVis_enable", "PlayOneShot thermalVis_disable" }, TakeSounds());
             level.Run(0.25f);
