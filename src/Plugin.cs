@@ -456,10 +456,10 @@ namespace Velvilia.PredatorAbilities
             foreach (PlayerAvatar pa in GameDirector.instance.PlayerList)
             {
                 if (pa == null || pa == PlayerAvatar.instance) continue;
-                bool cload = false;
-                if (pa.photonView != null) remoteCamo.TryGetValue(pa.photonView.OwnerActorNr, out cload);
+                bool cloaked = false;
+                if (pa.photonView != null) remoteCamo.TryGetValue(pa.photonView.OwnerActorNr, out cloaked);
                 // Thermal takes priority over cloak: a cloaked teammate still shows white.
-                RState want = thermalOn ? RState.White : (cload ? RState.Ghost : RState.None);
+                RState want = thermalOn ? RState.White : (cloaked ? RState.Ghost : RState.None);
 
                 if (pa.playerAvatarVisuals != null)
                     foreach (Renderer r in pa.playerAvatarVisuals.GetComponentsInChildren<Renderer>(false))
