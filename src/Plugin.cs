@@ -742,11 +742,11 @@ namespace Velvilia.PredatorAbilities
             // With 15 m, restore happens past 17.25 m, so items near the edge don't flicker
             // between 0.25 s scans.
             float keep = radius * 1.15f;
-            List<Renderer> out2 = new List<Renderer>();
+            List<Renderer> outside = new List<Renderer>();
             // kv.Key is non-null here only because destroyed renderers were removed above. Keep
             // that order.
-            foreach (KeyValuePair<Renderer, Material[]> kv in itemOriginals) if ((kv.Key.transform.position - center).magnitude > keep) out2.Add(kv.Key);
-            foreach (Renderer r in out2)
+            foreach (KeyValuePair<Renderer, Material[]> kv in itemOriginals) if ((kv.Key.transform.position - center).magnitude > keep) outside.Add(kv.Key);
+            foreach (Renderer r in outside)
             {
                 r.sharedMaterials = itemOriginals[r];
                 itemOriginals.Remove(r);
