@@ -717,9 +717,9 @@ namespace Velvilia.PredatorAbilities
                 if (store.ContainsKey(r) || Skippable(r)) continue;
                 Material[] mats = r.sharedMaterials;
                 store[r] = mats;
-                Material[] hot = new Material[mats.Length];
-                for (int i = 0; i < hot.Length; i++) hot[i] = mat;
-                r.sharedMaterials = hot;
+                Material[] painted = new Material[mats.Length];
+                for (int i = 0; i < painted.Length; i++) painted[i] = mat;
+                r.sharedMaterials = painted;
             }
         }
         void ScanCartsAndItems()
