@@ -697,8 +697,7 @@ namespace Velvilia.PredatorAbilities
             // Only mesh and skinned renderers are replaced. A single text, particle, UI or sprite
             // material excludes the whole renderer.
             if (!(r is MeshRenderer) && !(r is SkinnedMeshRenderer)) return true;
-            Material[] materials = r.sharedMaterials;
-            foreach (Material m in materials)
+            foreach (Material m in r.sharedMaterials)
             {
                 if (m == null || m.shader == null) continue;
                 string n = m.shader.name;
